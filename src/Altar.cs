@@ -45,11 +45,11 @@ public class Altar : MonoBehaviour {
 				nextSpawnTime = Time.time + UnityEngine.Random.Range(minSpawnTime, maxSpawnTime);
 				return;
 			}
-			SpawnGem();
+			SpawnGem(gemPrefab);
 		}
 	}
 
-	private void SpawnGem() {	
+	public void SpawnGem(GameObject gemPrefab) {	
 		GameObject gem = Instantiate(gemPrefab, gemSpawnPoint.position, Quaternion.identity) as GameObject;
 		gem.transform.parent = gemSpawnPoint;
 		currentGem = gem.GetComponent<Gem>();

@@ -62,6 +62,7 @@ public class AltarManager : MonoBehaviour {
 				return;
 			}
 
+			altar.SpawnGem(PickRandomGemPrefab());
 
 			nextSpawnTime = Time.time + UnityEngine.Random.Range(minSpawnTime, maxSpawnTime);
 		}

@@ -24,9 +24,7 @@ public class Gem : MonoBehaviour {
 			return;
 		}
 
-		player.Collect( this );
-
-		if( onCollected != null ) {
+		if( player.Collect( this ) && onCollected != null ) {
 			onCollected();
 		}
 	}

@@ -232,6 +232,9 @@ public class Player : MonoBehaviour
 
 	private void SpawnGem()
 	{
+		GameObject gem = Instantiate(gemPrefab, gemSpawnPosition.position, Quaternion.identity) as GameObject;
+		gem.transform.parent = gemSpawnPosition;
+		gemOnMyBack = gem.GetComponent<Gem>();
 	}
 
 	private void ChariotUpdate()

@@ -1,0 +1,6 @@
+public enum GemColor
+{
+	Blue,
+	Red,
+	Yellow
+}
