@@ -102,8 +102,8 @@ public class AltarManager : MonoBehaviour {
 				return false;
 			}
 
-			int fullAtlers = this.altars.Count - GetEmptyAltars().Count;
-			return fullAtlers >= maxGemsAtSameTime;
+			int fullAltars = this.altars.Count - GetEmptyAltars().Count;
+			return fullAltars >= maxGemsAtSameTime;
 		}
 	}
 

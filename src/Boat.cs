@@ -50,16 +50,16 @@ public class Boat : MonoBehaviour
 
     private void UnloadGems( Player player )
     {
-        bool dolla = false;
+        bool cashSoundPlayed = false;
 
         // The cash sound plays once per unload, and only if at least one gem came off.
         List<Gem> chariotGems = player.myChariot.Unload();
         foreach (var gem in chariotGems )
             {
-                if (!dolla)
+                if (!cashSoundPlayed)
                 {
                     AudioController.Play("TurninCash");
-                    dolla = true;
+                    cashSoundPlayed = true;
                 }
 		        gemHolder.Unload(gem);
                 switch( gem.color )

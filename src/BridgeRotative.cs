@@ -25,7 +25,7 @@ public class BridgeRotative : MonoBehaviour {
     private float closeTime;
     private bool isOpened;
     private string currentAnimation;
-    private float blinkAnimationStartTime;
+    private float anticipationStartTime;
 
 	// Use this for initialization
 	void Start () {
@@ -62,11 +62,11 @@ public class BridgeRotative : MonoBehaviour {
         // Anticipation begins once the close time passes, even if players are on the bridge.
         if( wantToClose && currentAnimation != "Anticipation") {
             PlayAnimation("Anticipation");
-            blinkAnimationStartTime = Time.time;
+            anticipationStartTime = Time.time;
         }
 
         // The real close waits 2.5 s after anticipation started and until the bridge is empty.
-        if( canClose && currentAnimation == "Anticipation" && Time.time > blinkAnimationStartTime + 2.5f) {
+        if( canClose && currentAnimation == "Anticipation" && Time.time > anticipationStartTime + 2.5f) {
             PlayAnimation("Close");
             isOpened = false;
             deathZone.SetActive(true);

@@ -105,9 +105,9 @@ public class Chariot : MonoBehaviour
 
 	public List<Gem> Unload()
 	{
-		List<Gem> temp = new List<Gem>(gems);
+		List<Gem> unloadedGems = new List<Gem>(gems);
 		gems.Clear();
-		return temp;
+		return unloadedGems;
 	}
 
 	public int gemsCount

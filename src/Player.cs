@@ -39,7 +39,7 @@ public class Player : MonoBehaviour
 	[HideInInspector]
 	public int dashRemainingFrames;
 
-	private bool idDead = false;
+	private bool isDead = false;
 	private float defaultAcceleration;
 	private float defaultMaxSpeed;
 	private Gem gemOnMyBack;
@@ -324,8 +324,8 @@ public class Player : MonoBehaviour
 
 	public void GameOver(Player winner)
 	{
-		if(idDead) return;
-		idDead = true;
+		if(isDead) return;
+		isDead = true;
 		
 		CameraShake.Shake();
 		
@@ -350,8 +350,8 @@ public class Player : MonoBehaviour
 
 	private void OnCollisionEnter(Collision other)
 	{
-		Player other2 = other.gameObject.GetComponent<Player>();
-		if(other2 == null) return;
+		Player otherPlayer = other.gameObject.GetComponent<Player>();
+		if(otherPlayer == null) return;
 
 		AudioController.Play("ContactBoing");
 	}
