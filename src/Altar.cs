@@ -64,7 +64,7 @@ public class Altar : MonoBehaviour {
 
 		CameraShake.Shake();
 		GameObject thunder = Instantiate(thunderPrefab) as GameObject;
-		thunder.transform.position = gemSpawnPoint.transform.position + Vector3.down * 2.5f;
+		thunder.transform.position = gemSpawnPoint.position + Vector3.down * 2.5f;
 		StartCoroutine( KillThunder(thunder) );
 
 		AudioController.Play("ThunderStrike");

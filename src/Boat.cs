@@ -22,7 +22,7 @@ public class Boat : MonoBehaviour
     {
         // The last character of the object's name must be a digit, and it becomes the owning
         // player index. For example, "Boat2" gives 2; any other character makes int.Parse throw.
-        playerIndex = int.Parse(name.ToCharArray()[name.Length - 1].ToString());
+        playerIndex = int.Parse(name[name.Length - 1].ToString());
 
     }
 

@@ -31,7 +31,7 @@ public class BridgeRotative : MonoBehaviour {
 	void Start () {
         Open();
         // Starts the opening rotation 16% into its normalized time.
-        rotationAnimation.GetComponent<Animator>().Play("BridgeRotation2", 0, 0.16f);
+        rotationAnimation.Play("BridgeRotation2", 0, 0.16f);
 	}
 	
 	// Update is called once per frame

@@ -71,7 +71,7 @@ public class Chariot : MonoBehaviour
 		float y = UnityEngine.Random.Range(gemBox.collider.bounds.min.y, gemBox.collider.bounds.max.y);
 		Vector3 positionInGemBox = new Vector3(x, y, 0);
 		gem.transform.position = positionInGemBox;
-		gem.gameObject.transform.parent = transform;
+		gem.transform.parent = transform;
 		gem.spriteRenderer.sortingLayerName = "Gem";
 		gem.isCollectible = false;
 		gems.Add(gem);

@@ -61,7 +61,7 @@ public class Player : MonoBehaviour
 		dashStartTime = -dashDurationFrames;
 		// The object name must have a digit as its seventh character, for example index 1 from a
 		// name like "Player1", or Parse throws.
-		playerIndex = int.Parse(name.ToCharArray()[6].ToString());
+		playerIndex = int.Parse(name[6].ToString());
 		device = InControlManager.Instance.GetDevice(playerIndex);
 
 		isAlive = true;
