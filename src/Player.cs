@@ -332,7 +332,7 @@ public class Player : MonoBehaviour
 		// Uses the winner's thunder prefab so the strike matches the winner.
 		GameObject thunder = Instantiate(winner.thunderPrefab) as GameObject;
 		thunder.transform.position = transform.position + (Vector3.down * 2.5f);
-		StartCoroutine(KillThunder2(thunder));
+		StartCoroutine(KillThunder(thunder));
 		
 		AudioController.Play("ThunderStrike");
 		
@@ -340,12 +340,6 @@ public class Player : MonoBehaviour
 		{
 			child.GetComponent<SpriteRenderer>().enabled = false;
 		}
-	}
-	
-	private IEnumerator KillThunder2(GameObject thunder)
-	{
-		yield return new WaitForSeconds(0.5f);
-		Destroy(thunder);
 	}
 
 	private void OnCollisionEnter(Collision other)
