@@ -38,7 +38,7 @@ public class AltarManager : MonoBehaviour {
 
 	void Awake() {
 		this.altars = new List<Altar>();
-		var altarGameObjects = GameObject.FindGameObjectsWithTag( "Altar" );
+		var altarGameObjects = GameObject.FindGameObjectsWithTag( ETag.ALTAR );
 		foreach( var go in altarGameObjects ) {
 			altars.Add( go.GetComponent<Altar>() );
 		}

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Tag names as strings; PLAYER must match the Player tag GameManager looks for.
+/// Tag names as strings, as set on the scene objects that AltarManager and GameManager look for.
 /// </summary>
 public class ETag
 {

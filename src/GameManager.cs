@@ -38,7 +38,7 @@ public class GameManager : MonoBehaviour
 		AudioController.SetGlobalVolume(1);
 		players = new List<Player>();
 
-		GameObject[] playerObjects = GameObject.FindGameObjectsWithTag("Player");
+		GameObject[] playerObjects = GameObject.FindGameObjectsWithTag(ETag.PLAYER);
 		foreach (GameObject obj in playerObjects)
 		{
 			Player player = obj.GetComponent<Player>();
