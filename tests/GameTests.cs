@@ -10,14 +10,14 @@ using Xunit;
 // The engine stand-in holds one scene and one clock for the whole process.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// One test a job of ../shared/JOBS.md, through the start's own scenes, driven by gamepad state and
-// the stand-in's loop.
-public class JobTests
+// One test for each thing the game does, through the start's own scenes, driven by gamepad state
+// and the stand-in's loop.
+public class GameTests
 {
 	readonly StringWriter log = new StringWriter();
 	readonly InputDevice pad0 = new InputDevice(), pad1 = new InputDevice();
 
-	public JobTests()
+	public GameTests()
 	{
 		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 		Console.SetOut(log);
