@@ -282,13 +282,11 @@ public class Player : MonoBehaviour
 		Chariot chariot = other.GetComponent<Chariot>();
 		if(chariot == null) return;
 
-		// Only the player the cart is looking at drops it here; other players keep it in their
-		// nearby lists.
-		if(chariot.playerLookingAt != this) return;
-
 		if(chariotsNearMe.Contains(chariot))
 		{
 			chariotsNearMe.Remove(chariot);
+			// Only the player the cart is looking at drops it here.
+			if(chariot.playerLookingAt != this) return;
 			chariot.StopLookingAt(this);
 			chariot.Detach();
 		}

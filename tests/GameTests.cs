@@ -180,6 +180,18 @@ public class GameTests
 		Run(0.1f);
 		Assert.False(cart0.isAttached);
 		Assert.Null(player.myChariot);
+
+		// A player passing a cart that looks at another cannot grab it later from afar.
+		Player player1 = Find<Player>("Player1");
+		pad1.RightTrigger.State = false;
+		player1.transform.position = cart0.transform.position;
+		Run(0.04f);
+		Assert.Same(player, cart0.playerLookingAt);
+		player1.transform.position = new Vector3(0, 5, 0);
+		Engine.Step();
+		pad1.RightTrigger.State = true;
+		Run(0.04f);
+		Assert.Null(player1.myChariot);
 	}
 
 	[Fact]
